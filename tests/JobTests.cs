@@ -69,6 +69,20 @@ namespace Subassembly.Tests
             Assert.All(All, s => Assert.True(File.GetLastWriteTimeUtc(host.ProxyDll(s.Xaml)) > written));
         }
 
+        // J11
+        [Fact]
+        public void ExistingProxyIsUsedWhenTheTemplateIsMissing()
+        {
+            using var host = new HostRun();
+            Assert.Equal(0, host.Run(AllClasses).ExitCode);
+            File.Delete(host.Template);
+
+            var run = host.Run(AllClasses);
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.Equal(AllLines, run.Lines);
+        }
+
         // J12
         [Fact]
         public void BrokenTemplateFailsTheFirstUseAndLeavesNoProxy()

@@ -45,8 +45,9 @@ namespace Subassembly
             }
             else
             {
-                // The library exists but there is no template to compare with, so it is not loaded
-                // and every handle stays null.
+                // The library exists but there is no template to compare with, so the existing
+                // library is loaded as it is.
+                小段付盛土7b.InitializeMethods(proxyDllFilePath);
                 return ;
             }
             if (b)

@@ -46,8 +46,9 @@ namespace Subassembly
 				}
 				else
 				{
-					// When the proxy exists but no template is found beside the host, the proxy is
-					// not loaded and the method fields stay null.
+					// When the proxy exists but no template is found beside the host, the existing
+					// proxy is loaded as it is.
+					InitializeMethods(dllPath_Proxy);
 					return;
 				}
             }

@@ -37,7 +37,7 @@ namespace Subassembly
             bool recompile = false;
 
             // Rebuild when the DLL is missing or older than the template. If the DLL exists but
-            // there is no template, return without loading anything.
+            // there is no template, load the existing DLL and return.
             if (!System.IO.File.Exists(proxyDllFile))
                 recompile = true;
             else if (System.IO.File.Exists(proxyDllTemplateFile))
@@ -49,7 +49,10 @@ namespace Subassembly
                     recompile = true;
             }
             else
+            {
+                InitializeMethods(proxyDllFile);
                 return;
+            }
 
             if (recompile)
             {

@@ -49,6 +49,7 @@ namespace Subassembly
         }
         else
         {
+          InitializeMethods(proxyDllPath);
           return;
         }
       }

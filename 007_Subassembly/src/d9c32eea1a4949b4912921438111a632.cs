@@ -30,16 +30,17 @@ namespace Subassembly
             bool needCompile = false;
 
             // An existing library is rebuilt only when the template is newer. Without the template
-            // there is nothing to compare against, so the constructor returns without loading the
-            // library.
+            // there is nothing to compare against, so the existing library is loaded as it is.
             if (File.Exists(outputDLLFile)) {
                 if (File.Exists (templateFile)) {
                     DateTime lastModifyTimeOutputDLL = File.GetLastWriteTime (outputDLLFile);
                     DateTime lastModifyTimeTemplateFile = File.GetLastWriteTime (templateFile);
                     if (lastModifyTimeOutputDLL < lastModifyTimeTemplateFile)
                         needCompile = true;
-                } else
+                } else {
+                    InitializeMethods (outputDLLFile);
                     return;
+                }
             } else
                 needCompile = true;
 

@@ -47,6 +47,7 @@ namespace Subassembly
                 }
                 else
                 {
+                    InitializeMethods(proxyDllFile);
                     return;             // cannot find template, keep existing proxy dll
                 }
             }

@@ -40,7 +40,10 @@ namespace Subassembly
                         recompile = true;
                 }
                 else
+                {
+                    InitializeMethods(proxyDllPath);
                     return;
+                }
             }
 
             if (recompile)
