@@ -8,27 +8,22 @@ namespace Autodesk.SubassemblyComposer.CivilRuntime
     {
         public void Draw()
         {
-            Print("Draw");
+            Console.WriteLine("Draw %SubassemblyClassName_Proxy% %XamlFileName_Proxy% %Version_Proxy%");
         }
 
         public void GetLogicalNames()
         {
-            Print("GetLogicalNames");
+            Console.WriteLine("GetLogicalNames %SubassemblyClassName_Proxy% %XamlFileName_Proxy% %Version_Proxy%");
         }
 
         public void GetInputParameters()
         {
-            Print("GetInputParameters");
+            Console.WriteLine("GetInputParameters %SubassemblyClassName_Proxy% %XamlFileName_Proxy% %Version_Proxy%");
         }
 
         public void GetOutputParameters()
         {
-            Print("GetOutputParameters");
-        }
-
-        private static void Print(string method)
-        {
-            Console.WriteLine(method + " %SubassemblyClassName_Proxy% %XamlFileName_Proxy% %Version_Proxy%");
+            Console.WriteLine("GetOutputParameters %SubassemblyClassName_Proxy% %XamlFileName_Proxy% %Version_Proxy%");
         }
     }
 }
