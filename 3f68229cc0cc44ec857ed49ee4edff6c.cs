@@ -11,9 +11,7 @@ namespace Subassembly
     {
         static 小段付盛土()
         {
-            #region CodeRegion
-
-            // step 1: initialize proxy class
+            // initialize proxy class
 
             _subassemblyProxy = null;
             _DrawMethod = null;
@@ -21,7 +19,7 @@ namespace Subassembly
             _GetInputParametersMethod = null;
             _GetOutputParametersMethod = null;
 
-            // step 2: load proxy dll if necessary
+            // load proxy dll if necessary
 			string currentFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string proxyDllFile = Path.Combine(currentFolder, "3f68229cc0cc44ec857ed49ee4edff6c_Proxy.dll");
             string cdCurrentFolder = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
@@ -79,16 +77,12 @@ namespace Subassembly
                 CompileCodes(sourceCode, assemblies, proxyDllFile);
             }
 
-            // step 3: call methods in proxy dll
+            // call methods in proxy dll
             InitializeMethods(proxyDllFile);
-
-	        #endregion CodeRegion
         }
 
         private static void InitializeMethods(string dllFile)
         {
-            #region CodeRegion
-
             try
             {
                 Assembly assem = Assembly.LoadFrom(dllFile);
@@ -118,8 +112,6 @@ namespace Subassembly
             {
 
             }
-
-	        #endregion CodeRegion
         }
 
         /// <summary> 
@@ -130,8 +122,6 @@ namespace Subassembly
         /// <param name="outputDLLPath"> output dll file path; </param>
         private static void CompileCodes(string sourceCodes, string[] assembliesReferenced, string outputDLLPath)
         {
-	        #region CodeRegion
-
 	        // The third argument asks for debug information alongside the library.
 	        System.CodeDom.Compiler.CompilerParameters cp = new System.CodeDom.Compiler.CompilerParameters(assembliesReferenced, outputDLLPath, true);
             cp.GenerateExecutable = false; 
@@ -152,50 +142,28 @@ namespace Subassembly
 		        if (provider != null)
                 	provider.Dispose(); 
             }
-
-	        #endregion CodeRegion
         }
-
-	#region method_list_for_PR47377
 
     public void Draw()
     {
-        #region CodeRegion
-
 	    // Invoked with no arguments, so the generated method must take no parameters.
 	    _DrawMethod.Invoke(_subassemblyProxy, null);
-
-        #endregion CodeRegion
     }
 
     public void GetLogicalNames()
     {
-        #region CodeRegion
-
 	    _GetLogicalNamesMethod.Invoke(_subassemblyProxy, null);
-
-        #endregion CodeRegion
     }
 
     public void GetOutputParameters()
     {
-        #region CodeRegion
-
 	    _GetOutputParametersMethod.Invoke(_subassemblyProxy, null);
-
-        #endregion CodeRegion
     }
 
     public void GetInputParameters()
     {
-        #region CodeRegion
-
 	    _GetInputParametersMethod.Invoke(_subassemblyProxy, null);
-
-        #endregion CodeRegion
     }
-
-    #endregion method_list_for_PR47377
 
         private static object _subassemblyProxy;
         private static MethodInfo _DrawMethod;

@@ -36,7 +36,6 @@ namespace Subassembly.Tests
 
         static readonly string[] AllLines = All.SelectMany(s => FourLines(s.Class, s.Xaml, s.Version)).ToArray();
 
-        // J1-J9
         [Theory]
         [MemberData(nameof(Subassemblies))]
         public void ClassBuildsItsProxyBesideTheLibraryAndForwardsTheFourCalls(string className, string xamlName, string version)
@@ -50,7 +49,6 @@ namespace Subassembly.Tests
             Assert.True(File.Exists(host.ProxyDll(xamlName)));
         }
 
-        // J10
         [Fact]
         public void ProxyIsReusedWhileTheTemplateIsNotNewerAndRebuiltWhenItIs()
         {
@@ -69,7 +67,6 @@ namespace Subassembly.Tests
             Assert.All(All, s => Assert.True(File.GetLastWriteTimeUtc(host.ProxyDll(s.Xaml)) > written));
         }
 
-        // J11
         [Fact]
         public void ExistingProxyIsUsedWhenTheTemplateIsMissing()
         {
@@ -83,7 +80,6 @@ namespace Subassembly.Tests
             Assert.Equal(AllLines, run.Lines);
         }
 
-        // J12
         [Fact]
         public void BrokenTemplateFailsTheFirstUseAndLeavesNoProxy()
         {
