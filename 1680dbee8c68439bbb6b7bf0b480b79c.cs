@@ -55,11 +55,7 @@ namespace Subassembly
                 sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "1680dbee8c68439bbb6b7bf0b480b79c");
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "10.3.525.0");
 
-                string referenceAssemblyPath_WindowsForms = "System.Windows.Forms.dll";
-                string referenceAssemblyPath_Microsoft_CSharp = "Microsoft.CSharp.dll";
-                string referenceAssemblyPath_System = "System.dll";
-
-                string[] assembliesReferenced = { referenceAssemblyPath_WindowsForms, referenceAssemblyPath_Microsoft_CSharp, referenceAssemblyPath_System };
+                string[] assembliesReferenced = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
                 if (System.IO.File.Exists(proxyDllPath))
                     System.IO.File.Delete(proxyDllPath);

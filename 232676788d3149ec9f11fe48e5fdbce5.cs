@@ -63,11 +63,7 @@ namespace Subassembly
 				scriptText = scriptText.Replace("%XamlFileName_Proxy%", "232676788d3149ec9f11fe48e5fdbce5");
 				scriptText = scriptText.Replace("%Version_Proxy%", "10.3.525.0");
 
-				string arg1 = "System.Windows.Forms.dll";
-				string arg2 = "Microsoft.CSharp.dll";
-				string arg3 = "System.dll";
-
-				string[] references = { arg1, arg2, arg3 };
+				string[] references = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
 				if (File.Exists(dllPath_Proxy))
 				{

@@ -25,7 +25,7 @@ namespace Subassembly
             string cdCurrentFolder = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
             // The template is looked for beside the host executable, while the library lives
             // beside this assembly.
-            string templateFile = Path.Combine(cdCurrentFolder, "ProxyDllTemplate" + ".tpl");
+            string templateFile = Path.Combine(cdCurrentFolder, "ProxyDllTemplate.tpl");
 
             bool toRecompile = false; 
 
@@ -90,19 +90,10 @@ namespace Subassembly
                 // makes a mismatch throw rather than return null.
                 Type type = assem.GetType("Autodesk.SubassemblyComposer.CivilRuntime.小段付盛土", true);
 
-                MethodInfo mi;
-
-                mi = type.GetMethod("Draw");
-                _DrawMethod = mi;
-
-                mi = type.GetMethod("GetLogicalNames");
-                _GetLogicalNamesMethod = mi;
-
-                mi = type.GetMethod("GetInputParameters");
-                _GetInputParametersMethod = mi;
-
-                mi = type.GetMethod("GetOutputParameters");
-                _GetOutputParametersMethod = mi;
+                _DrawMethod = type.GetMethod("Draw");
+                _GetLogicalNamesMethod = type.GetMethod("GetLogicalNames");
+                _GetInputParametersMethod = type.GetMethod("GetInputParameters");
+                _GetOutputParametersMethod = type.GetMethod("GetOutputParameters");
 
                 // Created only after all four methods are looked up; one instance serves every
                 // wrapper object.

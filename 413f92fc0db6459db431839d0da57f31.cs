@@ -61,10 +61,7 @@ namespace Subassembly
                 str = str.Replace("%SubassemblyClassName_Proxy%", @"小段付盛土7");
                 str = str.Replace("%XamlFileName_Proxy%", @"413f92fc0db6459db431839d0da57f31");
                 str = str.Replace("%Version_Proxy%", "10.3.525.0");
-                string panelDll = @"System.Windows.Forms.dll";
-                string csharpDll = @"Microsoft.CSharp.dll";
-                string systemDll = @"System.dll";
-string[] assemblies = { panelDll, csharpDll, systemDll};
+                string[] assemblies = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
                 // Deleting first means a failed compile leaves no DLL, so the next start tries
                 // again.
@@ -81,7 +78,7 @@ string[] assemblies = { panelDll, csharpDll, systemDll};
             {
                 Assembly assemblyProxy = Assembly.LoadFrom(dllFile);
                 // throwOnError makes a missing type raise instead of returning null.
-                Type typeProxy = assemblyProxy.GetType("Autodesk.SubassemblyComposer.CivilRuntime." + @"小段付盛土7",true);
+                Type typeProxy = assemblyProxy.GetType("Autodesk.SubassemblyComposer.CivilRuntime.小段付盛土7",true);
                 _DrawMethod = typeProxy.GetMethod("Draw");
                 _GetLogicalNamesMethod = typeProxy.GetMethod("GetLogicalNames");
                 _GetInputParametersMethod = typeProxy.GetMethod("GetInputParameters");

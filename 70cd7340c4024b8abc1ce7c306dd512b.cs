@@ -94,7 +94,7 @@ namespace Subassembly
       parameters.GenerateExecutable = false;
       using (CSharpCodeProvider provider = new CSharpCodeProvider())
       {
-        CompilerResults results = provider.CompileAssemblyFromSource(parameters, new string[] { sourceCodes });
+        CompilerResults results = provider.CompileAssemblyFromSource(parameters, sourceCodes);
         if (results.Errors.HasErrors)
         {
           // An exception here escapes the static constructor, and every later use of this type in

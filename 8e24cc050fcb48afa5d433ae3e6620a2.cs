@@ -94,7 +94,7 @@ namespace Subassembly
 
             using (CSharpCodeProvider provider = new CSharpCodeProvider())
             {
-                CompilerResults results = provider.CompileAssemblyFromSource(options, new string[] { sourceCodes });
+                CompilerResults results = provider.CompileAssemblyFromSource(options, sourceCodes);
                 if (results.Errors.HasErrors)
                 {
                     throw new System.ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());

@@ -64,11 +64,7 @@ namespace Subassembly
                 projectFileContent = projectFileContent.Replace("%XamlFileName_Proxy%", "a717796a169b4861be4eecaf5b0839d1");
                 projectFileContent = projectFileContent.Replace("%Version_Proxy%", "10.4.524.0");
                 // Construct the assemblies references
-                string assemblyReference1 = "System.Windows.Forms.dll";
-                string assemblyReference2 = "Microsoft.CSharp.dll";
-                string assemblyReference3 = "System.dll";
-
-                string[] assembliesReferenced = { assemblyReference1, assemblyReference2, assemblyReference3 };
+                string[] assembliesReferenced = { "System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll" };
 
                 // compile the proxy dll builder and build it immediately
                 if (File.Exists(dllFile))

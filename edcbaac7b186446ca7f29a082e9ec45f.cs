@@ -56,14 +56,11 @@ namespace Subassembly
                 string src = tpl.Replace("%SubassemblyClassName_Proxy%", "小段付盛土7b");
                 src = src.Replace("%XamlFileName_Proxy%", "edcbaac7b186446ca7f29a082e9ec45f");
                 src = src.Replace("%Version_Proxy%", "10.3.525.0");
-                string systemWindowsFormsDll = "System.Windows.Forms.dll";
-                string microsoftCSharpDll = "Microsoft.CSharp.dll";
-                string systemDll = "System.dll";
                 string[] assemblyReferenced = new string[]
                 {
-                    systemWindowsFormsDll,
-                    microsoftCSharpDll,
-                    systemDll
+                    "System.Windows.Forms.dll",
+                    "Microsoft.CSharp.dll",
+                    "System.dll"
                 };
                 if (System.IO.File.Exists(proxyDllFilePath))
                 {
