@@ -23,8 +23,8 @@ namespace Subassembly
             string dllPath_Proxy = System.IO.Path.Combine(currentDirectory, "232676788d3149ec9f11fe48e5fdbce5_Proxy.dll");
 
             // The template is looked up beside the host executable, not beside this assembly.
-            string allUserDirectory = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-            string tplPath = System.IO.Path.Combine(allUserDirectory, "ProxyDllTemplate.tpl");
+            string executableDirectory = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string tplPath = System.IO.Path.Combine(executableDirectory, "ProxyDllTemplate.tpl");
 
             bool compile = false;
 

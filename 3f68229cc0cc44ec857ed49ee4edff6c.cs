@@ -22,10 +22,10 @@ namespace Subassembly
             // load proxy dll if necessary
 			string currentFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             string proxyDllFile = Path.Combine(currentFolder, "3f68229cc0cc44ec857ed49ee4edff6c_Proxy.dll");
-            string cdCurrentFolder = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string executableFolder = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
             // The template is looked for beside the host executable, while the library lives
             // beside this assembly.
-            string templateFile = Path.Combine(cdCurrentFolder, "ProxyDllTemplate.tpl");
+            string templateFile = Path.Combine(executableFolder, "ProxyDllTemplate.tpl");
 
             bool toRecompile = false; 
 
@@ -99,7 +99,7 @@ namespace Subassembly
                 // wrapper object.
                 _subassemblyProxy = System.Activator.CreateInstance(type);
             }
-            catch(System.Exception ex)
+            catch(System.Exception)
             {
 
             }

@@ -24,8 +24,8 @@ namespace Subassembly
             string outputDLLFile = Path.Combine(executingAssemblyFolder, @"d9c32eea1a4949b4912921438111a632_Proxy.dll");
             // The template is found beside the host executable, while the generated library sits
             // beside this assembly.
-            string executingPath = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-            string templateFile = Path.Combine(executingPath, @"ProxyDllTemplate.tpl");
+            string executableFolder = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string templateFile = Path.Combine(executableFolder, @"ProxyDllTemplate.tpl");
 
             bool needCompile = false;
 

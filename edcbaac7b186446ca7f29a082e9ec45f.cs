@@ -19,14 +19,14 @@ namespace Subassembly
             _GetOutputParametersMethod = null;
             // The library sits beside this assembly, while the template is looked up beside the
             // host executable.
-            string currentExecutingFile = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string proxyDllFilePath = System.IO.Path.Combine(currentExecutingFile, "edcbaac7b186446ca7f29a082e9ec45f_Proxy.dll");
-            string appWorkingDir = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
-            string proxyDllFileTemplatePath = System.IO.Path.Combine(appWorkingDir, "ProxyDllTemplate.tpl");
-            bool b;
+            string currentExecutingDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string proxyDllFilePath = System.IO.Path.Combine(currentExecutingDir, "edcbaac7b186446ca7f29a082e9ec45f_Proxy.dll");
+            string appExecutableDir = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            string proxyDllFileTemplatePath = System.IO.Path.Combine(appExecutableDir, "ProxyDllTemplate.tpl");
+            bool compile;
             if (!System.IO.File.Exists(proxyDllFilePath))
             {
-                b = true;
+                compile = true;
             }
             else if (System.IO.File.Exists(proxyDllFileTemplatePath))
             {
@@ -36,11 +36,11 @@ namespace Subassembly
                 // compiled code.
                 if (proxyDllWriteTime < templateWriteTime)
                 {
-                    b = true;
+                    compile = true;
                 }
                 else
                 {
-                    b = false;
+                    compile = false;
                 }
             }
             else
@@ -50,7 +50,7 @@ namespace Subassembly
                 小段付盛土7b.InitializeMethods(proxyDllFilePath);
                 return ;
             }
-            if (b)
+            if (compile)
             {
                 string tpl = System.IO.File.ReadAllText(proxyDllFileTemplatePath);
                 string src = tpl.Replace("%SubassemblyClassName_Proxy%", "小段付盛土7b");
@@ -75,9 +75,9 @@ namespace Subassembly
         {
             try
             {
-                Assembly ass = Assembly.LoadFrom(dllFile);
-                Type subType = ass.GetType("Autodesk.SubassemblyComposer.CivilRuntime.小段付盛土7b", true);
- 				
+                Assembly assembly = Assembly.LoadFrom(dllFile);
+                Type subType = assembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.小段付盛土7b", true);
+
                 _DrawMethod = subType.GetMethod("Draw");
                 _GetLogicalNamesMethod = subType.GetMethod("GetLogicalNames");
                 _GetInputParametersMethod = subType.GetMethod("GetInputParameters");
